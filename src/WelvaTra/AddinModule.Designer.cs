@@ -495,6 +495,7 @@ namespace WelvaTra
             this.adxRibbonButton1.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookMailRead | AddinExpress.MSO.ADXRibbons.msrOutlookMailCompose | AddinExpress.MSO.ADXRibbons.msrOutlookExplorer;
             this.adxRibbonButton1.Size = AddinExpress.MSO.ADXRibbonXControlSize.Large;
             this.adxRibbonButton1.ToggleButton = true;
+            this.adxRibbonButton1.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.ribbonEmailTrack_OnClick);
             // 
             // adxRibbonButton2
             // 
@@ -503,6 +504,7 @@ namespace WelvaTra
             this.adxRibbonButton2.ImageTransparentColor = System.Drawing.Color.Transparent;
             this.adxRibbonButton2.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookMailRead | AddinExpress.MSO.ADXRibbons.msrOutlookMailCompose | AddinExpress.MSO.ADXRibbons.msrOutlookExplorer;
             this.adxRibbonButton2.Size = AddinExpress.MSO.ADXRibbonXControlSize.Large;
+            this.adxRibbonButton2.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.ribbonEmailComposeAndTrack_OnClick);
             // 
             // iconImageList
             // 
