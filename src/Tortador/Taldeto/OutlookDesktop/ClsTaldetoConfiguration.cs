@@ -144,6 +144,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 					"PolicyGuid",
 					"TaldetoVersion",
 					"Modules",
+					"SyncCategory",
 					"Insight.DefaultUrl"
 				};
 			}
