@@ -7,6 +7,7 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
 using Ionic.Utils.Zip;
+using Ionic.Zip;
 using Tortador.Logging.Configuration;
 using Timer = System.Threading.Timer;
 

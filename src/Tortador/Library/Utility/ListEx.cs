@@ -308,7 +308,7 @@ namespace Tortador.Library.Utility
 		{
 			return ToString(list, delimiter, null, null);
 		}
-		public static string ToString<T>(ICollection<T> list, string delimiter)
+		public static string ToString<T>(this ICollection<T> list, string delimiter)
 		{
 			return ToString(list, delimiter, null, null);
 		}

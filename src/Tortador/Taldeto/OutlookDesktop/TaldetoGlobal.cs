@@ -326,7 +326,7 @@ namespace Tortador.Taldeto.OutlookDesktop
                 string prevMailFolderPath = null;
                 try
                 {
-                    bool hasSourceFolderPath = windowInstanceData.ModifiedProperties.Exists(x => x.FieldName.Equals("SourceFolderPathProperty", StringComparison.CurrentCultureIgnoreCase));
+                    bool hasSourceFolderPath = windowInstanceData.ModifiedProperties.Exists(x => x.FieldName.Equals(SourceFolderPathProperty, StringComparison.CurrentCultureIgnoreCase));
                     if (!hasSourceFolderPath)
                     {
                         if (isBeingDrafted)

@@ -241,9 +241,8 @@ namespace Tortador.Taldeto.OutlookDesktop
                 return null;
             }
             String returnValue = null;
-            // The reserved name is matched as spelled here, case-insensitively, so callers must
-            // use this exact spelling.
-            if (fieldName.Equals("isAttachemntChecked", StringComparison.OrdinalIgnoreCase))
+            // The reserved name that ClsTaldetoScriptAPI.SetValue stores, matched case-insensitively.
+            if (fieldName.Equals("isAttachmentChecked", StringComparison.OrdinalIgnoreCase))
             {
                 returnValue = ShouldSaveAttachmentOnProcessing.ToString();
             }

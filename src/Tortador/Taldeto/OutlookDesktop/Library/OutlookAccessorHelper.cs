@@ -50,6 +50,22 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
             return result;
         }
 
+        /// <summary>
+        /// Walks folderPath, such as \CRM\Tracked, down from rootFolder one segment at a time
+        /// with GetSubFolderByName. Returns null when a segment is missing.
+        /// </summary>
+        public static MAPIFolder GetFolderByPath(MAPIFolder rootFolder, string folderPath)
+        {
+            MAPIFolder folder = rootFolder;
+            foreach (string folderName in folderPath.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                folder = GetSubFolderByName(folder, folderName);
+                if (folder == null)
+                    break;
+            }
+            return folder;
+        }
+
 
         /// <summary>
         /// Searches every level below rootFolder, ignoring case; rootFolder itself is never
