@@ -69,7 +69,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 					// Add throws if a name appears twice in the list, and the outer catch then
 					// ends the read with a partial result.
 					results.Add(propertyName, localValue);
-					TaldetoGlobal.LogMessage("ClsTaldetoConfiguration.GetConfiguration() " + propertyName + " = " + localValue);
+					TaldetoGlobal.LogMessage("ClsTaldetoConfiguration.GetConfiguration() {0} = {1}", propertyName, localValue);
 				}
 			}
 			catch (System.Exception ex)
@@ -159,6 +159,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 					"Enabled",
 					"CreateNew_Enabled",
 					"CreateNew_FolderPath",
+					"RequireCategory",
                     "AssignTo_Enabled",
                     "MoveToSourceOnComplete"
 				};
