@@ -174,6 +174,13 @@ namespace OutlookHost
                     Print($"press {pressed.Text.Replace("&", "")} in \"{TopForm().Text}\"");
                     pressed.PerformClick();
                     break;
+                case "menu":
+                    var entry = All(TopForm()).Select(c => c.ContextMenuStrip).Where(m => m != null).Distinct()
+                                    .SelectMany(m => m.Items.OfType<ToolStripMenuItem>()).FirstOrDefault(i => i.Text == arg)
+                                ?? throw new ArgumentException("no context menu item " + arg);
+                    Print($"menu {arg} in \"{TopForm().Text}\"");
+                    entry.PerformClick();
+                    break;
                 case "type":
                     var form = TopForm();
                     var box = form.ActiveControl as TextBox ?? All(form).OfType<TextBox>().FirstOrDefault(b => b.Visible && b.Enabled)

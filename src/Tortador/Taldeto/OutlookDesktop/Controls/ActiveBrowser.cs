@@ -90,7 +90,8 @@ namespace Tortador.Taldeto.OutlookDesktop.Controls
 				if (_hasInitialized)
 					return;
 				
-				this._urlBase = TaldetoGlobal.Settings.UrlBase;
+				// A base the owning form set (formDialog, formTrack, LoadUrl) is kept.
+				this._urlBase = this._urlBase ?? TaldetoGlobal.Settings.UrlBase;
 
 				// The handler swallows every exception so a failing navigation never propagates
 				// back into whoever changed the setting.
