@@ -131,14 +131,17 @@ namespace WelvaTra.Tests
         [Fact]
         public void ScriptingApiSharesStateAndAnswersValuesOfTheSelectedItem()
         {
-            using (var outlook = new Outlook())
+            using (var outlook = new Outlook("example-mailbox.xml", "OverrideUrl", Url))
             {
                 outlook.Run("select 3");
                 Assert.Contains("=> contact", outlook.Run("script GetValue('ModuleType')"));
                 Assert.Matches("=> [0-9A-F]{8,}", outlook.Run("script GetValue('EntryId')"));
                 Assert.Contains("=> True", outlook.Run("script SetValue('isAttachmentChecked', 'true', 'Boolean')", "script GetValue('isAttachmentChecked')"));
                 Assert.Contains("=> CRM", outlook.Run("script GetState('@Taldeto.SyncConfig.Root.SyncCategory')"));
-                Assert.Contains("=> blue", outlook.Run("script SetState('color', 'blue')", "script GetState('color')"));
+                // A window the page opens sets the state; the sidebar reads it after that window closed.
+                Assert.Contains("browser " + Url + "Home/Note", outlook.Run("script OpenWindow(400, 300, '/Home/Note', false, '')", "windows"));
+                outlook.Run("script SetState('color', 'blue')", "script CloseWindow(true)");
+                Assert.Contains("=> blue", outlook.Run("script GetState('color')"));
             }
         }
 
