@@ -150,7 +150,7 @@ namespace WelvaTra
                 try
                 {
                     selection = explorerObj.Selection;
-                    if (explorerObj.Selection == null || explorerObj.Selection.Count <= 0)
+                    if (selection == null || selection.Count <= 0)
                         return false;
 
                     // Outlook collections are 1-based, so this is the first selected item. Any COM
@@ -205,8 +205,9 @@ namespace WelvaTra
                         new ClsTaldetoScriptAPI(this, saveDataObj));
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    TaldetoGlobal.logger.Error(ex);
                 }
 
                 // Get office email

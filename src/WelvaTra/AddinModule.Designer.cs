@@ -172,7 +172,7 @@ namespace WelvaTra
                         return;
                     }
                     
-                    var instanceData = WindowInstanceData.Factory(item);
+                    using var instanceData = WindowInstanceData.Factory(item);
 
                     // Check that name/category is defined
                     bool isNameOrCategoryMissing = true;   // Assume the worse
@@ -359,8 +359,8 @@ namespace WelvaTra
 
         private void ribbonEmailSettings_OnClick(object sender, IRibbonControl control, bool pressed)
         {
-            Tortador.Taldeto.OutlookDesktop.Forms.formDialog frm = new Tortador.Taldeto.OutlookDesktop.Forms.formDialog();
-			frm.ShowDialog();
+            using (Tortador.Taldeto.OutlookDesktop.Forms.formDialog frm = new Tortador.Taldeto.OutlookDesktop.Forms.formDialog())
+				frm.ShowDialog();
         }
 
         private void ribbonEmailHistory_OnClick(object sender, IRibbonControl control, bool pressed)
@@ -397,8 +397,8 @@ namespace WelvaTra
         {
             try
             {
-                Tortador.Taldeto.OutlookDesktop.Forms.formAbout frm = new Tortador.Taldeto.OutlookDesktop.Forms.formAbout();
-                frm.ShowDialog();
+                using (Tortador.Taldeto.OutlookDesktop.Forms.formAbout frm = new Tortador.Taldeto.OutlookDesktop.Forms.formAbout())
+                    frm.ShowDialog();
 
                 this.ActivateUiBasedOnOptions();
             }
