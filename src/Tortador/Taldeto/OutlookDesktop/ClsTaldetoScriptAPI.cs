@@ -280,10 +280,9 @@ namespace Tortador.Taldeto.OutlookDesktop
                             ((ADXOlForm1)obj).ChangeState(fieldName, fieldValue, oldObj.Key == null ? "" : oldObj.Value);
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
-
+                        TaldetoGlobal.logger.Error(ex);
                     }
 
 
@@ -305,7 +304,7 @@ namespace Tortador.Taldeto.OutlookDesktop
             if (fieldName.StartsWith("@Taldeto"))
             {
                 //let our script access values from the Web.Config
-                if ((fieldName.StartsWith("@Taldeto.SyncConfig")))
+                if ((fieldName.StartsWith("@Taldeto.SyncConfig.")))
                 {
                     //format: @Taldeto.SyncConfig.Category.Key 
                     string wildcardCategoryKey = fieldName.Substring("@Taldeto.SyncConfig".Length + 1);

@@ -248,7 +248,7 @@ namespace Tortador.Taldeto.OutlookDesktop
         }
         public static void LogMessage(String message, params object[] args)
         {
-            string currentFormattedMessage = String.Format("WelvaTra: {0}", String.Format(message, args));
+            string currentFormattedMessage = String.Format("WelvaTra: {0}", args.Length == 0 ? message : String.Format(message, args));
             logger.Debug(currentFormattedMessage);
         }
 
@@ -256,7 +256,7 @@ namespace Tortador.Taldeto.OutlookDesktop
         {
             //NOTE: We should use this function instead, it clarifies where in the code the LogMessage is coming from
             // it is to easy to copy/paste the LogMessage and forget to change the module name. We should try to avoid usage of LogMessage
-            string currentFormattedMessage = String.Format("WelvaTra: {0}.{1} {2}", classname, methodname, String.Format(message, args));
+            string currentFormattedMessage = String.Format("WelvaTra: {0}.{1} {2}", classname, methodname, args.Length == 0 ? message : String.Format(message, args));
             logger.Debug(currentFormattedMessage);
         }
 
@@ -393,7 +393,7 @@ namespace Tortador.Taldeto.OutlookDesktop
                         else
                         {
                             LogMessage(string.Format("TaldetoGlobal.ProcessMail() category before adding = {0} ", mailItem.Categories));
-                            if (!FindTheMatchInString(mailItem.Categories, Settings._categoryAppointment))
+                            if (!FindTheMatchInString(mailItem.Categories, Settings.Category))
                             {
                                 mailItem.Categories = mailItem.Categories + "," + Settings.Category;
                             }
@@ -697,10 +697,7 @@ namespace Tortador.Taldeto.OutlookDesktop
             {
                 return false;
             }
-            Boolean condition1a = (categories.IndexOf("," + categoryToMatch, StringComparison.InvariantCultureIgnoreCase) >= 0);
-            Boolean condition1b = (categories.IndexOf(categoryToMatch + ",", StringComparison.InvariantCultureIgnoreCase) >= 0);
-            Boolean condition2 = (categories.Equals(categoryToMatch, StringComparison.CurrentCultureIgnoreCase));
-            return condition1a || condition1b || condition2;
+            return Array.Exists(categories.Split(','), category => category.Trim().Equals(categoryToMatch, StringComparison.InvariantCultureIgnoreCase));
         }
 
         #endregion
@@ -1138,7 +1135,7 @@ namespace Tortador.Taldeto.OutlookDesktop
             try
             {
                 if (string.IsNullOrEmpty(registryEntry))
-                    registryEntry = WinRegistry.readString(WinRegistry.HKEY_LOCAL_MACHINE, KeyName, ValueName, WinRegistry.KEY_WOW64_32KEY);
+                    registryEntry = WinRegistry.readString(WinRegistry.HKEY_LOCAL_MACHINE, KeyName, ValueName, WinRegistry.KEY_WOW64_64KEY);
             }
             catch (Exception ex)
             {
@@ -1694,6 +1691,7 @@ namespace Tortador.Taldeto.OutlookDesktop
                     TaldetoGlobal.LogMessage("TaldetoGlobal.SetupFromRegistry() Smart email convertor not defined ");
                 }
                 #endregion
+                HasInitialized = true;
             }
 
             private void DefaultValueCategoryAppointment()

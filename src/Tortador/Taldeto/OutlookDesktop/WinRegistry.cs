@@ -18,8 +18,7 @@ namespace Tortador.Taldeto.OutlookDesktop
         public static int REG_ACCESSDENIED = 5;
 
         /// <summary>
-        /// Registry view flags accepted as the wow64 argument; the helpers below receive them but
-        /// open keys without using them.
+        /// Registry view flags accepted as the wow64 argument; readString reads the HKLM view it names.
         /// </summary>
         public static int KEY_WOW64_32KEY = 0x0200;
         public static int KEY_WOW64_64KEY = 0x0100;
@@ -37,7 +36,7 @@ namespace Tortador.Taldeto.OutlookDesktop
         {
             if (hkey == HKEY_LOCAL_MACHINE)
             {
-                return readString(Microsoft.Win32.Registry.LocalMachine, key, ValueName, wow64);
+                return readString(Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, wow64 == KEY_WOW64_64KEY ? Microsoft.Win32.RegistryView.Registry64 : Microsoft.Win32.RegistryView.Registry32), key, ValueName, wow64);
             }
             if (hkey == HKEY_CURRENT_USER)
             {
@@ -113,10 +112,12 @@ namespace Tortador.Taldeto.OutlookDesktop
             string ret = "";
             try
             {
-                Microsoft.Win32.RegistryKey skey = rootKey.OpenSubKey(key);
-                if (skey != null)
+                using (Microsoft.Win32.RegistryKey skey = rootKey.OpenSubKey(key))
                 {
-                    ret = (String)skey.GetValue(fieldName);
+                    if (skey != null)
+                    {
+                        ret = (String)skey.GetValue(fieldName);
+                    }
                 }
             }
             catch (NullReferenceException)
@@ -130,20 +131,20 @@ namespace Tortador.Taldeto.OutlookDesktop
         private static void writeString(Microsoft.Win32.RegistryKey rootKey, string key, string fieldName, string fieldValue, int wow64)
         {
             // Opened writable; SetValue needs write access or throws UnauthorizedAccessException.
-            Microsoft.Win32.RegistryKey skey = rootKey.OpenSubKey(key, true);
-            skey.SetValue(fieldName, fieldValue);
+            using (Microsoft.Win32.RegistryKey skey = rootKey.OpenSubKey(key, true))
+                skey.SetValue(fieldName, fieldValue);
         }
 
         private static void deleteKey(Microsoft.Win32.RegistryKey rootKey, string key, string keyName)
         {
-            Microsoft.Win32.RegistryKey skey = rootKey.OpenSubKey(key, true);
-            skey.DeleteSubKey(keyName);
+            using (Microsoft.Win32.RegistryKey skey = rootKey.OpenSubKey(key, true))
+                skey.DeleteSubKey(keyName);
         }
 
         private static void deleteValue(Microsoft.Win32.RegistryKey rootKey, string key, string valueName)
         {
-            Microsoft.Win32.RegistryKey skey = rootKey.OpenSubKey(key, true);
-            skey.DeleteValue(valueName);
+            using (Microsoft.Win32.RegistryKey skey = rootKey.OpenSubKey(key, true))
+                skey.DeleteValue(valueName);
         }
     }
 }

@@ -357,8 +357,8 @@ namespace Tortador.Taldeto.OutlookDesktop
         }
 
         /// <summary>
-        /// Matches a category as a whole entry: preceded by a comma, followed by a comma, or the
-        /// list equals it. For "Red,Taldeto" and "Taldeto" the first test matches at index 3.
+        /// Matches a category as a whole entry of the comma-separated list, ignoring case and the
+        /// spaces around each entry: "Red, Taldeto" holds "Taldeto", "Taldeto2" does not.
         /// </summary>
         static bool FindMatchCategoryInString(string categories, string categoryToMatch)
         {
@@ -366,11 +366,7 @@ namespace Tortador.Taldeto.OutlookDesktop
             {
                 return false;
             }
-            // A substring test, so "Taldeto" also matches inside ",Rivalry"; a single-entry list uses
-            // a current-culture comparison while the others use invariant culture.
-            return categories.IndexOf("," + categoryToMatch, StringComparison.InvariantCultureIgnoreCase) >= 0
-                || categories.IndexOf(categoryToMatch + ",", StringComparison.InvariantCultureIgnoreCase) >= 0
-                || categories.Equals(categoryToMatch, StringComparison.CurrentCultureIgnoreCase);
+            return categories.Split(',').Any(category => category.Trim().Equals(categoryToMatch, StringComparison.InvariantCultureIgnoreCase));
         }
 
         String GetDocumentPredefinedProperties(String fieldName)
@@ -384,10 +380,9 @@ namespace Tortador.Taldeto.OutlookDesktop
 
             if (fieldName.StartsWith("@MailItem", StringComparison.OrdinalIgnoreCase))
             {
-                // Reads from the globally selected item, not ItemDataRef; the direct cast throws
-                // InvalidCastException when the selection is not a MailItem, so callers must only
-                // ask @MailItem fields of mail selections.
-                Microsoft.Office.Interop.Outlook.MailItem mailItem = (MailItem)TaldetoGlobal.SelectedItem;
+                // Reads from the globally selected item, not ItemDataRef; a selection that is not a
+                // MailItem gives null.
+                Microsoft.Office.Interop.Outlook.MailItem mailItem = TaldetoGlobal.SelectedItem as MailItem;
                 if (mailItem == null)
                 {
                     return null;
@@ -434,9 +429,15 @@ namespace Tortador.Taldeto.OutlookDesktop
                             else
                             {
                                 PropertyAccessor propertyAccessor = addressEntry.PropertyAccessor;
-                                // GetProperty throws if the property is missing, and that
-                                // exception is not caught here.
-                                returnValue = propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x39FE001E") as String;
+                                // GetProperty throws if the property is missing; the sender is
+                                // then null.
+                                try
+                                {
+                                    returnValue = propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x39FE001E") as String;
+                                }
+                                catch
+                                {
+                                }
                                 if (propertyAccessor != null)
                                 {
                                     Marshal.ReleaseComObject(propertyAccessor);
@@ -481,7 +482,14 @@ namespace Tortador.Taldeto.OutlookDesktop
                 {
                     var recipient = recipients[i];
                     var propertyAccessor = recipient.PropertyAccessor;
-                    var sourValue = propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x39FE001E") as String;
+                    String sourValue = null;
+                    try
+                    {
+                        sourValue = propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x39FE001E") as String;
+                    }
+                    catch
+                    {
+                    }
                     // Each recipient and its accessor are released inside the loop so references
                     // do not pile up across large recipient lists.
                     Marshal.ReleaseComObject(propertyAccessor);

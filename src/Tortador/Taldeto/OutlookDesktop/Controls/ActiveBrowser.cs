@@ -38,6 +38,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Controls
 		private bool         _allowScriptingErrors;
 		private bool         _hasInitialized;
 		private int          _errorStatusCode;
+		private EventHandler _onChangedSettingUrlBase;
 
 		private IContainer components;
 		private Panel panelConnectionFailed;
@@ -94,8 +95,8 @@ namespace Tortador.Taldeto.OutlookDesktop.Controls
 				this._urlBase = this._urlBase ?? TaldetoGlobal.Settings.UrlBase;
 
 				// The handler swallows every exception so a failing navigation never propagates
-				// back into whoever changed the setting.
-				TaldetoGlobal.Settings.OnChangedSettingUrlBase += (a, d) =>
+				// back into whoever changed the setting. Dispose removes it again.
+				TaldetoGlobal.Settings.OnChangedSettingUrlBase += this._onChangedSettingUrlBase = (a, d) =>
 				{
 					try
 					{
@@ -263,6 +264,8 @@ namespace Tortador.Taldeto.OutlookDesktop.Controls
 			if (webBrowser.Document != null &&
 			    webBrowser.Document.Window != null)
 			{
+				// A page raises this event several times; removing first keeps one subscription each.
+				webBrowser.Document.Window.Error -= this.WindowOnError;
 				webBrowser.Document.Window.Error += this.WindowOnError;
 				
 				// Both buttons must be present for either to be hooked, so a page with only one
@@ -272,6 +275,8 @@ namespace Tortador.Taldeto.OutlookDesktop.Controls
 				
 				if (btnClose != null && btnOk != null)
 				{
+					btnClose.Click -= this.BtnCloseOnClick;
+					btnOk.Click    -= this.BtnOkOnClick;
 					btnClose.Click += this.BtnCloseOnClick;
 					btnOk.Click    += this.BtnOkOnClick;
 				}
@@ -821,6 +826,9 @@ namespace Tortador.Taldeto.OutlookDesktop.Controls
 		{
 			if (disposing && this.components != null)
 				this.components.Dispose();
+
+			if (disposing && this._onChangedSettingUrlBase != null)
+				TaldetoGlobal.Settings.OnChangedSettingUrlBase -= this._onChangedSettingUrlBase;
 
 			base.Dispose(disposing);
 		}

@@ -71,9 +71,11 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
                                 // address are used as the sender of an appointment.
                                 if (id != null && (id & 2) == 2)
                                 {
-                                    addressType = r.AddressEntry.Type;
+                                    var addressEntry = r.AddressEntry;
+                                    addressType = addressEntry.Type;
                                     addressAddrr = r.Address;
-                                    // The recipient that breaks the loop is not released here.
+                                    Marshal.ReleaseComObject(addressEntry);
+                                    Marshal.ReleaseComObject(r);
                                     break;
                                 }
                                 Marshal.ReleaseComObject(r);
@@ -148,11 +150,9 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
                 for (int i = 1; i <= recipients.Count; i++)
                 {
                     Recipient recipient = recipients[i];
-                    // Non-SMTP recipients are skipped with continue, before the release further
-                    // down.
-                    if (recipient.AddressEntry.Type != "SMTP")
-                        continue;
-                    AddEmailToList(addresses, recipient.Address);
+                    // Only SMTP recipients are added; an unresolved one has no address entry.
+                    if (recipient.AddressEntry?.Type == "SMTP")
+                        AddEmailToList(addresses, recipient.Address);
                     Marshal.ReleaseComObject(recipient);
                 }
             }
@@ -161,6 +161,10 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
             // yields null.
             if (addresses.Count == 0)
             {
+                if (recipients != null)
+                    Marshal.ReleaseComObject(recipients);
+                if (pa != null)
+                    Marshal.ReleaseComObject(pa);
                 return null;
             }
 
