@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Ionic.Utils.Zip;
 using Microsoft.Win32;
@@ -168,7 +169,7 @@ namespace Tests
     public class AssembliesTests
     {
         [Fact]
-        public void AdditionalModulesAreMatchedByFileNameAndUnknownOnesSkipped()
+        public void AdditionalModulesAreMatchedByFileNameUnknownOnesSkippedAndTheBaseModuleRegisteredOnce()
         {
             Assemblies.LoadConnections = Assemblies.LoadCrmConnections = Assemblies.LoadTaldetoUi = Assemblies.LoadEcontrol = false;
             Assemblies.LoadAllPolicies = false;
@@ -177,6 +178,15 @@ namespace Tests
             Assert.Equal(new[] { typeof(TaldetoGlobal).Assembly }, found);
             Assemblies.AdditionalModules = null;
             Assert.Same(found, Assemblies.GetRegisteredAssemblies());
+
+            // The base module beside the tests, listed by both the policy branch and e-control loading.
+            var module = Path.Combine(Path.GetDirectoryName(typeof(AssembliesTests).Assembly.Location), "Tortador.Taldeto.Modules.dll");
+            File.Copy(typeof(Assemblies).Assembly.Location, module, true);
+            typeof(Assemblies).GetField("defaultsLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(Assemblies).GetField("registeredAssemblies", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Assemblies.LoadEcontrol = true;
+            try { Assert.Single(Assemblies.GetRegisteredAssemblies()); }
+            finally { File.Delete(module); }
         }
     }
 }

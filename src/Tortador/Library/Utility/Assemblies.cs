@@ -141,12 +141,13 @@ namespace Tortador.Library.Utility
         }
 
         /// <summary>
-        /// Taldeto.Modules.dll is listed here as well. With LoadAllPolicies also on, the name appears
-        /// twice and the assembly is added to the result twice.
+        /// Taldeto.Modules.dll is listed here as well, unless a policy branch has listed it already,
+        /// so the assembly is added to the result once.
         /// </summary>
         private static void loadEcontrol(List<string> list)
         {
-			list.Add("Tortador.Taldeto.Modules.dll");
+			if (!list.Contains("Tortador.Taldeto.Modules.dll"))
+				list.Add("Tortador.Taldeto.Modules.dll");
 			list.Add("Tortador.Econtrol.Web.dll");
 			list.Add("Tortador.Econtrol.Library.dll");
 			list.Add("Tortador.Econtrol.Policies.dll");
