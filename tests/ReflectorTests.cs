@@ -27,12 +27,14 @@ namespace Tests
         };
 
         [Fact]
-        public void GetValueFollowsListAndArrayIndexersIgnoringCase()
+        public void GetValueFollowsListAndArrayIndexersIgnoringCaseAndFormatsANullListAsEmpty()
         {
             var o = Sample();
             Assert.Equal(2, Reflector.GetValue(o, "orders[1].COUNT"));
             Assert.Equal("old", Reflector.GetValue(o, "Archive[0].Name"));
             Assert.Null(Reflector.GetValue(o, "Orders[5]"));
+            o.Orders = null;
+            Assert.Equal("none", Reflector.Format("none{Orders[0].Name}", o));
         }
 
         [Fact]

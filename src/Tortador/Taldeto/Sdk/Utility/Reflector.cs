@@ -403,6 +403,9 @@ namespace Tortador.Taldeto.Sdk.Utility
 
                         // note: we can't use IDictionary check here since we don't know the key type
                         object collection = l_oResultProperty.GetValue(instance, null);
+                        // A missing collection reads as null, as a missing dictionary does.
+                        if (collection == null)
+                            return null;
                         // Other collections are read through their "Item" indexer.
                         PropertyInfo indexerProp = collection.GetType().GetProperty("Item");
                         if (indexerProp == null)
