@@ -78,13 +78,15 @@ namespace Tests
         }
 
         [Fact]
-        public void SetValueAddsOrReplacesDictionaryKeys()
+        public void SetValueAddsOrReplacesDictionaryKeysAndListItems()
         {
             var o = Sample();
             Reflector.SetValue(o, "Map[k]", "replaced");
             Reflector.SetValue(o, "Map[new]", "added");
+            Reflector.SetValue(o, "Orders[1]", o);
             Assert.Equal("replaced", o.Map["k"]);
             Assert.Equal("added", o.Map["new"]);
+            Assert.Same(o, o.Orders[1]);
         }
 
         [Fact]

@@ -653,14 +653,15 @@ namespace Tortador.Taldeto.Sdk.Utility
                             bracketIndex = variables[bracketIndex] as string;
                         }
 
-                        object test = indexerProp.GetValue(collection, new object[] { bracketIndex });
+                        // As in GetValue, an Int32 indexer gets the bracket text as a number.
+                        object itemIndex = indexerProp.GetIndexParameters()[0].ParameterType == typeof(int) ? (object)Convert.ToInt32(bracketIndex) : bracketIndex;
 
                         // Try the default indexer logic first - but this might fail for some Generic Type
                         try
                         {
                             // If the indexer setter fails, set_Item is invoked by late binding on
                             // the collection's declared members.
-                            indexerProp.SetValue(collection, value, new object[] { bracketIndex });
+                            indexerProp.SetValue(collection, value, new object[] { itemIndex });
                         }
                         catch (Exception ex)
                         {
@@ -673,7 +674,7 @@ namespace Tortador.Taldeto.Sdk.Utility
                             collection.GetType().InvokeMember("Item", setFlag,
                                                               null,
                                                               collection,
-                                                              new object[] { bracketIndex, value });
+                                                              new object[] { itemIndex, value });
                         }
                     }
                 }
