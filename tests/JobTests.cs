@@ -186,23 +186,26 @@ namespace WelvaTra.Tests
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             var cutOff = LogFilesManager.CalcLastModifiedDate(DateTime.Now);
             foreach (var days in new[] { 0, 8, 15, 22 })
+            foreach (var prefix in new[] { "app", "appx" })
             {
-                var file = Path.Combine(folder, $"app-{days}.txt");
+                var file = Path.Combine(folder, $"{prefix}-{days}.txt");
                 File.WriteAllText(file, new string('x', 4000));
                 File.SetLastWriteTime(file, cutOff.AddDays(-days));
             }
             File.WriteAllText(Path.Combine(folder, "app-new.txt"), "this week");
             LogFilesManager.Terminate();
             typeof(LogFilesManager).GetField("_started", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            LogFilesManager.Start(folder, folder, new LogFilesManager.FileGroup("app", "txt", 0.0001, 2));
+            // "appx" keeps all its zips; the limit of "app" applies to its own only.
+            LogFilesManager.Start(folder, folder, new LogFilesManager.FileGroup("app", "txt", 0.0001, 2), new LogFilesManager.FileGroup("appx"));
             for (var waited = 0; Directory.GetFiles(folder, "app-*.txt").Length > 1 && waited < 200; waited++) Thread.Sleep(50);
             Thread.Sleep(500);
             LogFilesManager.Terminate();
 
             Assert.Equal(new[] { "app-new.txt" }, Directory.GetFiles(folder, "*.txt").Select(Path.GetFileName));
             var zips = Directory.GetFiles(folder, "*.zip").Select(Path.GetFileName).OrderBy(n => n).ToList();
-            Assert.Equal(2, zips.Count);
-            Assert.All(zips, z => Assert.Matches(@"^app-Logs-\d{4}-w\d\d-000\.zip$", z));
+            Assert.Equal(6, zips.Count);
+            Assert.All(zips, z => Assert.Matches(@"^appx?-Logs-\d{4}-w\d\d-000\.zip$", z));
+            Assert.Equal(4, zips.Count(z => z.StartsWith("appx-")));
             Directory.Delete(folder, true);
         }
     }

@@ -445,7 +445,9 @@ namespace Tortador.Logging
 
         private static void ZipCleanup(DirectoryInfo folder, string fileNamePrefix, double maxSize, int minWeekHistory)
         {
-            var files = new List<FileInfo>(folder.GetFiles(fileNamePrefix + "*.zip", SearchOption.TopDirectoryOnly));
+            // Matches the ZipFileName form, so the archives of a group whose prefix starts with this
+            // one are not counted or deleted here.
+            var files = new List<FileInfo>(folder.GetFiles(fileNamePrefix + "-Logs-*.zip", SearchOption.TopDirectoryOnly));
 
             var totSize = CalculateTotalSize(files);
 
