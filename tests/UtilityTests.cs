@@ -56,10 +56,10 @@ namespace Tests
         }
 
         [Fact]
-        public void ToStringQuotesItemsWritesNullAndSkipsTheDelimiterAfterALeadingEmptyItem()
+        public void ToStringQuotesItemsWritesNullAndKeepsTheDelimiterAfterALeadingEmptyItem()
         {
             var items = new List<string> { "", "b", null };
-            Assert.Equal("b,null", ListEx.ToString(items, ","));
+            Assert.Equal(",b,null", ListEx.ToString(items, ","));
             Assert.Equal("'','b','null'", ListEx.ToString(items, ",", "'"));
             Assert.Equal("", ListEx.ToString(new List<string>(), ","));
         }

@@ -326,14 +326,16 @@ namespace Tortador.Library.Utility
 			// The capacity is only a starting size; the builder grows as text is appended.
 			StringBuilder output = new StringBuilder(list.Count);
 
+			bool first = true;
 			foreach (T item in list)
 			{
-				// Checks the built length rather than the item index, so a leading item that
-				// renders as empty text (with no quotes) is followed by no delimiter.
-				if (output.Length > 0)
+				// Every item but the first is preceded by the delimiter, also after a leading item
+				// that renders as empty text.
+				if (!first)
 				{
 					output.Append(delimiter);
 				}
+				first = false;
 				if (item != null)
 				{
 					output.AppendFormat(@"{1}{0}{2}", item.ToString(), openQuotes, closeQuotes);
