@@ -186,7 +186,7 @@ namespace Tortador.Taldeto.Sdk.Utility
 
                     // A variable reference carrying a bracket index is rejected instead of
                     // resolved.
-                    if (!String.IsNullOrEmpty(ReflectorTokenizer.GetBracketIndex(baseName)))
+                    if (!String.IsNullOrEmpty(ReflectorTokenizer.GetBracketIndex(ReflectorTokenizer.GetBaseMember(variableName))))
                         throw new ReflectorException("Error parsing variable name in function call. The Reflector does not handle indexed variables: " + baseName);
 
                     var childMembers = ReflectorTokenizer.GetChildMember(variableName);
@@ -539,10 +539,14 @@ namespace Tortador.Taldeto.Sdk.Utility
             {
                 PropertyInfo l_oResultProperty = (PropertyInfo)l_oResultMember;
 
-                if (typeof(IDictionary).IsAssignableFrom(l_oResultProperty.PropertyType))
+                // Without brackets a dictionary property is assigned as a whole, as any other.
+                if (bracketIndex != null && typeof(IDictionary).IsAssignableFrom(l_oResultProperty.PropertyType))
                 {
                     string key = ReflectorTokenizer.GetBracketIndex(baseMember);
                     IDictionary l_oDict = (IDictionary)l_oResultProperty.GetValue(instance, null);
+                    // A missing dictionary is constructed and stored first, as other intermediates are.
+                    if (l_oDict == null)
+                        l_oDict = (IDictionary)Reflector.InitializeMember(instance, l_oResultProperty);
 
                     if (childMembers == null)
                     {
@@ -721,6 +725,7 @@ namespace Tortador.Taldeto.Sdk.Utility
                 if (at == at2 - 1)
                 {
                     // handle {}
+                    sb.Append(format.Substring(0, at));
                     if (at2 == format.Length - 1)
                         break;
 
@@ -812,6 +817,7 @@ namespace Tortador.Taldeto.Sdk.Utility
                 if (at == at2 - 1)
                 {
                     // handle <>
+                    sb.Append(format.Substring(0, at));
                     if (at2 == format.Length - 1)
                         break;
 
