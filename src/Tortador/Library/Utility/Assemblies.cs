@@ -380,11 +380,13 @@ namespace Tortador.Library.Utility
                     return _productVersion;
                 }
 
-                // Re-checked inside the lock so only one thread computes the value.
+                // Re-checked inside the lock so only one thread computes the value. It is built in a
+                // local and published whole, so the unlocked read above never sees a partial value.
                 lock (staticLock)
                 {
                     if (_productVersion == null)
                     {
+                        string version = null;
                         Assembly a = Assembly.GetEntryAssembly();
                         if (a != null)
                         {
@@ -392,29 +394,30 @@ namespace Tortador.Library.Utility
                                 typeof(AssemblyInformationalVersionAttribute), false);
                             if (productCustomAttributes.Length > 0)
                             {
-                                _productVersion = ((AssemblyInformationalVersionAttribute)productCustomAttributes[0]).InformationalVersion;
+                                version = ((AssemblyInformationalVersionAttribute)productCustomAttributes[0]).InformationalVersion;
                             }
                         }
 
-                        if (string.IsNullOrEmpty(_productVersion))
+                        if (string.IsNullOrEmpty(version))
                         {
 
                             FileVersionInfo appFileVersion = GetAppFileVersionInfo();
                             if (appFileVersion != null)
                             {
-                                _productVersion = appFileVersion.ProductVersion;
+                                version = appFileVersion.ProductVersion;
                             }
 
-                            if (_productVersion != null)
+                            if (version != null)
                             {
-                                _productVersion = _productVersion.Trim();
+                                version = version.Trim();
                             }
                         }
 
-                        if (string.IsNullOrEmpty(_productVersion))
+                        if (string.IsNullOrEmpty(version))
                         {
-                            _productVersion = "1.0.0.0";
+                            version = "1.0.0.0";
                         }
+                        _productVersion = version;
                     }
                 }
 

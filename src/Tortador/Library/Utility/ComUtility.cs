@@ -46,6 +46,7 @@ namespace Tortador.Library.Utility
             }
 
             string[] ids = clsId.GetSubKeyNames();
+            clsId.Close();
             // Exact, case-sensitive match, so guid must match the registry key name, braces and
             // letter case included.
             return Array.Exists(ids, id => id == guid);
