@@ -221,6 +221,7 @@ namespace Tortador.Logging
             finally
             {
                 mutex.ReleaseMutex();
+                mutex.Close();
                 if(Logger != null)
                     Logger(classname, methodName, "Execution completed: [log folder = {0}] ", LoggingFolder);
             }
@@ -356,7 +357,13 @@ namespace Tortador.Logging
                     if (Logger != null)
                         Logger(classname, methodName, "Set to execute in {0}", timerInterval);
 
-                    timer.Change(timerInterval, TimeSpan.FromMilliseconds(-1));
+                    // Checked again under the lock Terminate takes, so a timer it disposes
+                    // meanwhile is not rescheduled.
+                    lock (_lockObject)
+                    {
+                        if (timer != null)
+                            timer.Change(timerInterval, TimeSpan.FromMilliseconds(-1));
+                    }
                 }
             }
         }
@@ -369,8 +376,11 @@ namespace Tortador.Logging
                     // Blocks while a zip save and delete is in progress, so the timer is not
                     // disposed halfway through archiving.
                     Instance.mre.WaitOne();
-                    Instance.timer.Dispose();
-                    Instance.timer = null;
+                    lock (_lockObject)
+                    {
+                        Instance.timer.Dispose();
+                        Instance.timer = null;
+                    }
                 }
 
                 Instance = null;
