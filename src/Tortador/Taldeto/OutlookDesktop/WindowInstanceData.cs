@@ -357,16 +357,12 @@ namespace Tortador.Taldeto.OutlookDesktop
         }
 
         /// <summary>
-        /// Matches a category as a whole entry of the comma-separated list, ignoring case and the
-        /// spaces around each entry: "Red, Taldeto" holds "Taldeto", "Taldeto2" does not.
+        /// Matches a category as a whole entry of the comma-separated list, as tracking does:
+        /// "Red, Taldeto" holds "Taldeto", "Taldeto2" does not.
         /// </summary>
         static bool FindMatchCategoryInString(string categories, string categoryToMatch)
         {
-            if (string.IsNullOrWhiteSpace(categories))
-            {
-                return false;
-            }
-            return categories.Split(',').Any(category => category.Trim().Equals(categoryToMatch, StringComparison.InvariantCultureIgnoreCase));
+            return TaldetoGlobal.FindTheMatchInString(categories, categoryToMatch);
         }
 
         String GetDocumentPredefinedProperties(String fieldName)
