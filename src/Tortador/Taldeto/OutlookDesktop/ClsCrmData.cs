@@ -9,6 +9,6 @@ namespace Tortador.Taldeto.OutlookDesktop
         public string FieldName { get; set; }
         public object FieldValue { get; set; }
 
-        public string FielddDataType { get; set; }
+        public string FieldDataType { get; set; }
     }
 }

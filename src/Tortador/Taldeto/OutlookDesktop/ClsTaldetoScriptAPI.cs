@@ -214,7 +214,7 @@ namespace Tortador.Taldeto.OutlookDesktop
                 ClsCrmData crmData = new ClsCrmData();
                 crmData.FieldName = fieldName;
                 crmData.FieldValue = fieldValue;
-                crmData.FielddDataType = fieldDataType;
+                crmData.FieldDataType = fieldDataType;
                 _windowInstanceData.ModifiedProperties.Add(crmData);
 
 
@@ -358,7 +358,7 @@ namespace Tortador.Taldeto.OutlookDesktop
         string FieldName { get; set; }
         object FieldValue { get; set; }
 
-        string FielddDataType { get; set; }
+        string FieldDataType { get; set; }
 
     }
 }

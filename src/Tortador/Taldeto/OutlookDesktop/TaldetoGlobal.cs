@@ -268,7 +268,7 @@ namespace Tortador.Taldeto.OutlookDesktop
             {
                 FieldName = TaldetoGlobal.SourceFolderPathProperty,
                 FieldValue = sourcePath.Replace(@"\", @"/"),
-                FielddDataType = "String"
+                FieldDataType = "String"
             };
         }
 
@@ -367,7 +367,7 @@ namespace Tortador.Taldeto.OutlookDesktop
                     LogMessage("TaldetoGlobal.ProcessMail() Adding mail property bag...");
                     foreach (ClsCrmData data in windowInstanceData.ModifiedProperties)
                     {
-                        LogMessage(String.Format(@"TaldetoGlobal.ProcessMailCategory() Adding property(ies)... Key={0} Value={1} DataType={2}", data.FieldName, data.FieldValue, data.FielddDataType));
+                        LogMessage(String.Format(@"TaldetoGlobal.ProcessMailCategory() Adding property(ies)... Key={0} Value={1} DataType={2}", data.FieldName, data.FieldValue, data.FieldDataType));
                         ItemProperty var = mailItem.ItemProperties.Add(data.FieldName, OlUserPropertyType.olText, System.Type.Missing, System.Type.Missing);
                         var.Value = data.FieldValue;
                     }
@@ -480,7 +480,7 @@ namespace Tortador.Taldeto.OutlookDesktop
                     LogMessage("TaldetoGlobal.ProcessAppointment() Adding Appointment property bag...");
                     foreach (ClsCrmData data in windowInstanceData.ModifiedProperties)
                     {
-                        LogMessage(String.Format(@"TaldetoGlobal.ProcessAppointment() Adding property(ies)... Key={0} Value={1} DataType={2}", data.FieldName, data.FieldValue, data.FielddDataType));
+                        LogMessage(String.Format(@"TaldetoGlobal.ProcessAppointment() Adding property(ies)... Key={0} Value={1} DataType={2}", data.FieldName, data.FieldValue, data.FieldDataType));
                         ItemProperty var = olAppointment.ItemProperties.Add(data.FieldName, OlUserPropertyType.olText, System.Type.Missing, System.Type.Missing);
                         var.Value = data.FieldValue;
                     }
@@ -543,7 +543,7 @@ namespace Tortador.Taldeto.OutlookDesktop
                     LogMessage("TaldetoGlobal.ProcessMeeting() Adding Appointment property bag...");
                     foreach (ClsCrmData data in windowInstanceData.ModifiedProperties)
                     {
-                        LogMessage(String.Format(@"TaldetoGlobal.ProcessMeeting() Adding property(ies)... Key={0} Value={1} DataType={2}", data.FieldName, data.FieldValue, data.FielddDataType));
+                        LogMessage(String.Format(@"TaldetoGlobal.ProcessMeeting() Adding property(ies)... Key={0} Value={1} DataType={2}", data.FieldName, data.FieldValue, data.FieldDataType));
                         ItemProperty var = olMeeting.ItemProperties.Add(data.FieldName, OlUserPropertyType.olText, System.Type.Missing, System.Type.Missing);
                         var.Value = data.FieldValue;
                     }
@@ -604,7 +604,7 @@ namespace Tortador.Taldeto.OutlookDesktop
                     LogMessage("TaldetoGlobal.ProcessContact() Adding Contact property bag...");
                     foreach (ClsCrmData data in windowInstanceData.ModifiedProperties)
                     {
-                        LogMessage(String.Format(@"TaldetoGlobal.ProcessContact() Adding property(ies)... Key={0} Value={1} DataType={2}", data.FieldName, data.FieldValue, data.FielddDataType));
+                        LogMessage(String.Format(@"TaldetoGlobal.ProcessContact() Adding property(ies)... Key={0} Value={1} DataType={2}", data.FieldName, data.FieldValue, data.FieldDataType));
                         ItemProperty var = olContact.ItemProperties.Add(data.FieldName, OlUserPropertyType.olText, System.Type.Missing, System.Type.Missing);
                         var.Value = data.FieldValue;
                     }
@@ -655,7 +655,7 @@ namespace Tortador.Taldeto.OutlookDesktop
                     LogMessage("TaldetoGlobal.ProcessTask() Adding Task property bag...");
                     foreach (ClsCrmData data in windowInstanceData.ModifiedProperties)
                     {
-                        LogMessage(String.Format(@"TaldetoGlobal.ProcessTask() Adding property(ies)... Key={0} Value={1} DataType={2}", data.FieldName, data.FieldValue, data.FielddDataType));
+                        LogMessage(String.Format(@"TaldetoGlobal.ProcessTask() Adding property(ies)... Key={0} Value={1} DataType={2}", data.FieldName, data.FieldValue, data.FieldDataType));
                         ItemProperty var = olTask.ItemProperties.Add(data.FieldName, OlUserPropertyType.olText, System.Type.Missing, System.Type.Missing);
                         var.Value = data.FieldValue;
                     }
