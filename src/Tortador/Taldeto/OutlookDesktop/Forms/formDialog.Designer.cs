@@ -52,8 +52,8 @@ namespace Tortador.Taldeto.OutlookDesktop.Forms
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "DaldeTia :: Settings";
-            this.Activated += new System.EventHandler(this.formTrack_Activated);
-            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.formTrack_KeyDown);
+            this.Activated += new System.EventHandler(this.formDialog_Activated);
+            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.formDialog_KeyDown);
             this.ResumeLayout(false);
 
         }

@@ -32,7 +32,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Forms
             Close();
         }
 
-        private void formTrack_KeyDown(object sender, KeyEventArgs e)
+        private void formDialog_KeyDown(object sender, KeyEventArgs e)
         {
             activeApp.Form_KeyDown(sender, e);
         }
@@ -41,7 +41,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Forms
         /// Activated fires on every refocus; only the first sets up the browser, so LoadUrl
         /// assigned before showing still takes effect.
         /// </summary>
-        private void formTrack_Activated(object sender, EventArgs e)
+        private void formDialog_Activated(object sender, EventArgs e)
         {
             if (!_isFirstActivate)
             {
