@@ -21,7 +21,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
             {
             var addresses = new List<string>();
             var addressType = "";
-            var addressAddrr = "";
+            var address = "";
             var size = -1;
             var messageclass = "";
             Recipients recipients = null;
@@ -35,7 +35,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
                 if (possibleMailItem != null)
                 {
                     addressType = possibleMailItem.SenderEmailType;
-                    addressAddrr = possibleMailItem.SenderEmailAddress;
+                    address = possibleMailItem.SenderEmailAddress;
                     recipients = possibleMailItem.Recipients;
                     pa = possibleMailItem.PropertyAccessor;
                     hasTypeAndAddress = true;
@@ -73,7 +73,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
                                 {
                                     var addressEntry = r.AddressEntry;
                                     addressType = addressEntry.Type;
-                                    addressAddrr = r.Address;
+                                    address = r.Address;
                                     Marshal.ReleaseComObject(addressEntry);
                                     Marshal.ReleaseComObject(r);
                                     break;
@@ -92,7 +92,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
                         if (possibleMeetingItem != null)
                         {
                             addressType = possibleMeetingItem.SenderEmailType;
-                            addressAddrr = possibleMeetingItem.SenderEmailAddress;
+                            address = possibleMeetingItem.SenderEmailAddress;
                             recipients = possibleMeetingItem.Recipients;
                             pa = possibleMeetingItem.PropertyAccessor;
                             hasTypeAndAddress = true;
@@ -123,13 +123,13 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
             }
             // Exchange ("EX") addresses and excluded addresses are cleared, so only the
             // PR_SENDER_EMAIL_ADDRESS value below can still add a sender.
-            if (addressType == "EX" || IsExcludedEmail(addressAddrr))
+            if (addressType == "EX" || IsExcludedEmail(address))
             {
-                addressAddrr = "";
+                address = "";
             }
             if (hasTypeAndAddress)
             {
-                AddEmailToList(addresses, addressAddrr);
+                AddEmailToList(addresses, address);
                 if (pa != null)
                 {
                     try
@@ -168,10 +168,10 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
                 return null;
             }
 
-            var emailad = new StringPairList();
+            var emailAddresses = new StringPairList();
             foreach (string a in addresses)
             {
-                emailad.Add("email", a);
+                emailAddresses.Add("email", a);
             }
 
             if (pa != null)
@@ -181,7 +181,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
                     var resultUid = pa.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x1035001F"); //PR_INTERNET_MESSAGE_ID (PT_UNICODE)
                     if (resultUid != null && resultUid is string && !string.IsNullOrWhiteSpace((string)resultUid))
                     {
-                        emailad.Add("uid", (string)resultUid);
+                        emailAddresses.Add("uid", (string)resultUid);
                     }
                 }
                 catch { }
@@ -199,7 +199,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
                             if (resultIcal != null && resultIcal is byte[])
                             {
                                 var cal = pa.BinaryToString(resultIcal);
-                                emailad.Add("ical", cal);
+                                emailAddresses.Add("ical", cal);
                             }
                         }
                 }
@@ -208,7 +208,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
             // Size stays -1 for contact items and unrecognized items, so no "size" entry is added
             // for them.
             if (size > -1)
-                emailad.Add("size", size.ToString());
+                emailAddresses.Add("size", size.ToString());
             if (recipients != null)
             {
                 Marshal.ReleaseComObject(recipients);
@@ -220,7 +220,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
                 pa = null;
             }
 
-                return emailad;
+                return emailAddresses;
             }
         }
 

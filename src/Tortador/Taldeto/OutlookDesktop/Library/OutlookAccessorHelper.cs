@@ -21,8 +21,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
 
             try
             {
-                MAPIFolder folder = parentFolder;
-                foreach (MAPIFolder subFolder in folder.Folders)
+                foreach (MAPIFolder subFolder in parentFolder.Folders)
                 {
                     // OrdinalIgnoreCase compares character by character without culture rules.
                     if (subFolder.Name.Equals(folderName, StringComparison.OrdinalIgnoreCase))
@@ -85,8 +84,8 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
                 Stack<MAPIFolder> searchFolder = new Stack<MAPIFolder>();
                 MAPIFolder folder = rootFolder;
 
-                bool isDone = true;
-                while (isDone)
+                bool isSearching = true;
+                while (isSearching)
                 {
                     // A match returns at once, even if sibling folders later in this loop would
                     // have been pushed; clearing the stack ends the outer loop.
@@ -96,7 +95,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
                         {
                             result = subFolder;
                             searchFolder.Clear();
-                            isDone = false;
+                            isSearching = false;
                             break;
                         }
                         else
@@ -117,7 +116,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Library
                         folder = searchFolder.Pop();
                     }
                     else
-                        isDone = false;
+                        isSearching = false;
                 }
 
             }
