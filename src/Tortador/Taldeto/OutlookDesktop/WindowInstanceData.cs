@@ -285,14 +285,14 @@ namespace Tortador.Taldeto.OutlookDesktop
             {
                 // GetProperty throws when the property is absent, which is what moves the lookup
                 // to the next source.
-                returnValue = (((PropertyAccessor)this.PropertyAccessor.Get()).GetProperty("http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/" + fieldName)).ToString();
+                returnValue = this.PropertyAccessor.Get().GetProperty("http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/" + fieldName).ToString();
                 return returnValue;
             }
             catch (Exception)
             {
                 try
                 {
-                    returnValue = (((PropertyAccessor)this.PropertyAccessor.Get()).GetProperty("http://schemas.microsoft.com/mapi/proptag/0x0040001F/" + fieldName)).ToString();
+                    returnValue = this.PropertyAccessor.Get().GetProperty("http://schemas.microsoft.com/mapi/proptag/0x0040001F/" + fieldName).ToString();
                 }
                 catch (Exception)
                 {
@@ -463,7 +463,7 @@ namespace Tortador.Taldeto.OutlookDesktop
         /// </summary>
         String GetValueMailRecipients()
         {
-            Microsoft.Office.Interop.Outlook.Recipients recipients = null; ;
+            Microsoft.Office.Interop.Outlook.Recipients recipients = null;
             try
             {
                 MailItem mailItem = (TaldetoGlobal.SelectedItem as MailItem);
@@ -478,10 +478,10 @@ namespace Tortador.Taldeto.OutlookDesktop
                 {
                     var recipient = recipients[i];
                     var propertyAccessor = recipient.PropertyAccessor;
-                    String sourValue = null;
+                    String smtpAddress = null;
                     try
                     {
-                        sourValue = propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x39FE001E") as String;
+                        smtpAddress = propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x39FE001E") as String;
                     }
                     catch
                     {
@@ -490,9 +490,9 @@ namespace Tortador.Taldeto.OutlookDesktop
                     // do not pile up across large recipient lists.
                     Marshal.ReleaseComObject(propertyAccessor);
                     Marshal.ReleaseComObject(recipient);
-                    returnValue.Add(sourValue);
+                    returnValue.Add(smtpAddress);
                 }
-                return string.Format("{0}", string.Join(",", returnValue));
+                return string.Join(",", returnValue);
             }
             finally
             {
@@ -593,36 +593,25 @@ namespace Tortador.Taldeto.OutlookDesktop
         /// </summary>
         public static WindowInstanceData Factory(Object currentItem)
         {
-            WindowInstanceData windowInstanceData = null;
             if (currentItem is Microsoft.Office.Interop.Outlook.MailItem)
             {
-                var item = (Microsoft.Office.Interop.Outlook.MailItem)currentItem;
-                windowInstanceData = new WindowInstanceData(item);
-                return windowInstanceData;
+                return new WindowInstanceData((Microsoft.Office.Interop.Outlook.MailItem)currentItem);
             }
             if (currentItem is Microsoft.Office.Interop.Outlook.MeetingItem)
             {
-                var item = (Microsoft.Office.Interop.Outlook.MeetingItem)currentItem;
-                windowInstanceData = new WindowInstanceData(item);
-                return windowInstanceData;
+                return new WindowInstanceData((Microsoft.Office.Interop.Outlook.MeetingItem)currentItem);
             }
             if (currentItem is Microsoft.Office.Interop.Outlook.AppointmentItem)
             {
-                var item = (Microsoft.Office.Interop.Outlook.AppointmentItem)currentItem;
-                windowInstanceData = new WindowInstanceData(item);
-                return windowInstanceData;
+                return new WindowInstanceData((Microsoft.Office.Interop.Outlook.AppointmentItem)currentItem);
             }
             if (currentItem is Microsoft.Office.Interop.Outlook.ContactItem)
             {
-                var item = (Microsoft.Office.Interop.Outlook.ContactItem)currentItem;
-                windowInstanceData = new WindowInstanceData(item);
-                return windowInstanceData;
+                return new WindowInstanceData((Microsoft.Office.Interop.Outlook.ContactItem)currentItem);
             }
             if (currentItem is Microsoft.Office.Interop.Outlook.TaskItem)
             {
-                var item = (Microsoft.Office.Interop.Outlook.TaskItem)currentItem;
-                windowInstanceData = new WindowInstanceData(item);
-                return windowInstanceData;
+                return new WindowInstanceData((Microsoft.Office.Interop.Outlook.TaskItem)currentItem);
             }
             String itemType;
             try
