@@ -99,7 +99,7 @@ namespace Tortador.Taldeto.OutlookDesktop
             {
                 try
                 {
-                    Selection olSelection = ((_Explorer)TaldetoGlobal.App.ActiveExplorer()).Selection;
+                    Selection olSelection = TaldetoGlobal.App.ActiveExplorer().Selection;
                     if (olSelection != null)
                     {
                         if (olSelection.Count > 0)
@@ -747,34 +747,29 @@ namespace Tortador.Taldeto.OutlookDesktop
                     return;
                 }
 
-                if (((object)olExplorer.Selection[1]) is MeetingItem)
+                if (olExplorer.Selection[1] is MeetingItem)
                 {
-                    var olItem = (MeetingItem)olExplorer.Selection[1];
-                    windowInstanceData = new WindowInstanceData(olItem);
+                    windowInstanceData = new WindowInstanceData((MeetingItem)olExplorer.Selection[1]);
                 }
 
-                if (((object)olExplorer.Selection[1]) is AppointmentItem)
+                if (olExplorer.Selection[1] is AppointmentItem)
                 {
-                    var olItem = (AppointmentItem)olExplorer.Selection[1];
-                    windowInstanceData = new WindowInstanceData(olItem);
+                    windowInstanceData = new WindowInstanceData((AppointmentItem)olExplorer.Selection[1]);
                 }
 
-                if (((object)olExplorer.Selection[1]) is MailItem)
+                if (olExplorer.Selection[1] is MailItem)
                 {
-                    var olItem = (MailItem)olExplorer.Selection[1];
-                    windowInstanceData = new WindowInstanceData(olItem);
+                    windowInstanceData = new WindowInstanceData((MailItem)olExplorer.Selection[1]);
                 }
 
-                if (((object)olExplorer.Selection[1]) is ContactItem)
+                if (olExplorer.Selection[1] is ContactItem)
                 {
-                    var olItem = (ContactItem)olExplorer.Selection[1];
-                    windowInstanceData = new WindowInstanceData(olItem);
+                    windowInstanceData = new WindowInstanceData((ContactItem)olExplorer.Selection[1]);
                 }
 
-                if (((object)olExplorer.Selection[1]) is TaskItem)
+                if (olExplorer.Selection[1] is TaskItem)
                 {
-                    var olItem = (TaskItem)olExplorer.Selection[1];
-                    windowInstanceData = new WindowInstanceData(olItem);
+                    windowInstanceData = new WindowInstanceData((TaskItem)olExplorer.Selection[1]);
                 }
                 if (windowInstanceData == null)
                     return;
@@ -863,19 +858,19 @@ namespace Tortador.Taldeto.OutlookDesktop
             Explorer olExplorer = AddinModule.CurrentInstance.OutlookApp.ActiveExplorer();
             if (olExplorer.Selection.Count > 0)
             {
-                if (((object)olExplorer.Selection[1]) is AppointmentItem)
+                if (olExplorer.Selection[1] is AppointmentItem)
                 {
                     foundObj = enumObjectType.APPOINTMENT;
                 }
-                if (((object)olExplorer.Selection[1]) is MailItem)
+                if (olExplorer.Selection[1] is MailItem)
                 {
                     foundObj = enumObjectType.MAIL;
                 }
-                if (((object)olExplorer.Selection[1]) is ContactItem)
+                if (olExplorer.Selection[1] is ContactItem)
                 {
                     foundObj = enumObjectType.CONTACT;
                 }
-                if (((object)olExplorer.Selection[1]) is TaskItem)
+                if (olExplorer.Selection[1] is TaskItem)
                 {
                     foundObj = enumObjectType.TASK;
                 }
@@ -1155,9 +1150,7 @@ namespace Tortador.Taldeto.OutlookDesktop
         /// <returns></returns>
         public static bool isRequiredCategoryDefined()
         {
-            bool hasCategoryList = true;
-            hasCategoryList = Settings.isSmartConvertFolderPathDefined;
-            return hasCategoryList;
+            return Settings.isSmartConvertFolderPathDefined;
         }
         /// <summary>
         /// Test if minimal registry settings are done.
