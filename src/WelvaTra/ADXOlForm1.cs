@@ -18,7 +18,7 @@ namespace WelvaTra
         private IContainer components;
         private ActiveBrowser activeBrowser1;
         private bool _isActive;
-        private bool _wasActived;
+        private bool _wasActivated;
         private string lastContact = "";
 
         protected override void Dispose(bool disposing)
@@ -56,14 +56,14 @@ namespace WelvaTra
             var hasUpdated = LoadContactBySelection();
             // The home page is loaded only on the first activation where nothing was loaded. Later
             // activations with nothing selected keep whatever page is showing.
-            if (!hasUpdated && !_wasActived)
+            if (!hasUpdated && !_wasActivated)
             {
                 TaldetoGlobal.LogMessage("SidePanel.Form_Activate - Nothing to load - default to home");
 
                 activeBrowser1.AppUrlBase = TaldetoGlobal.Settings.UrlBase;
                 BrowserChangeUrl(activeBrowser1.AppUrlBase);
 
-                _wasActived = true;
+                _wasActivated = true;
             }
         }
         private void ADXOlForm1_Deactivate(object sender, EventArgs e)
@@ -171,32 +171,27 @@ namespace WelvaTra
                     WindowInstanceData saveDataObj = null;
                     if (selectedItem is Outlook.MeetingItem)
                     {
-                        var selItem = (Outlook.MeetingItem)selectedItem;
-                        saveDataObj = new WindowInstanceData(selItem);
+                        saveDataObj = new WindowInstanceData((Outlook.MeetingItem)selectedItem);
                     }
 
                     if (selectedItem is Outlook.AppointmentItem)
                     {
-                        var selItem = (Outlook.AppointmentItem)selectedItem;
-                        saveDataObj = new WindowInstanceData(selItem);
+                        saveDataObj = new WindowInstanceData((Outlook.AppointmentItem)selectedItem);
                     }
 
                     if (selectedItem is Outlook.MailItem)
                     {
-                        var selItem = (Outlook.MailItem)selectedItem;
-                        saveDataObj = new WindowInstanceData(selItem);
+                        saveDataObj = new WindowInstanceData((Outlook.MailItem)selectedItem);
                     }
 
                     if (selectedItem is Outlook.ContactItem)
                     {
-                        var selItem = (Outlook.ContactItem)selectedItem;
-                        saveDataObj = new WindowInstanceData(selItem);
+                        saveDataObj = new WindowInstanceData((Outlook.ContactItem)selectedItem);
                     }
 
                     if (selectedItem is Outlook.TaskItem)
                     {
-                        var selItem = (Outlook.TaskItem)selectedItem;
-                        saveDataObj = new WindowInstanceData(selItem);
+                        saveDataObj = new WindowInstanceData((Outlook.TaskItem)selectedItem);
                     }
 
                     // If the item is none of the five types above, saveDataObj is still null when

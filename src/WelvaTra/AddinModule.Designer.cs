@@ -76,7 +76,6 @@ namespace WelvaTra
 
         private void adxOlFormsManager1_ADXNewInspector(object inspectorObj)
         {
-            Microsoft.Office.Interop.Outlook.Inspector inspector = inspectorObj as Microsoft.Office.Interop.Outlook.Inspector;
         }
 
         void Logger(string classname, string methodname, string format, params object[] args)
@@ -84,7 +83,7 @@ namespace WelvaTra
             TaldetoGlobal.logger.InfoFormat("[{0}.{1}] {2}", classname, methodname, string.Format(format, args));
         }
 
-        void ErrorLoggger(string classname, string methodname, string message, Exception exception)
+        void ErrorLogger(string classname, string methodname, string message, Exception exception)
         {
             TaldetoGlobal.logger.Error(string.Format("[{0}.{1}] {2}", classname, methodname, message), exception);
         }
@@ -92,16 +91,16 @@ namespace WelvaTra
         private void AddinModule_AddinStartupComplete(object sender, EventArgs e)
         {
             Tortador.Library.Utility.Assemblies.Logger = Logger;
-            Tortador.Library.Utility.Assemblies.LoggerError = ErrorLoggger;
+            Tortador.Library.Utility.Assemblies.LoggerError = ErrorLogger;
 
             Tortador.Library.Utility.Reflection.Logger = Logger;
-            Tortador.Library.Utility.Reflection.LoggerError = ErrorLoggger;
+            Tortador.Library.Utility.Reflection.LoggerError = ErrorLogger;
 
             Tortador.Library.Utility.OsVersionDetection.Logger = Logger;
-            Tortador.Library.Utility.OsVersionDetection.LoggerError = ErrorLoggger;
+            Tortador.Library.Utility.OsVersionDetection.LoggerError = ErrorLogger;
 
             Tortador.Logging.LogFilesManager.Logger = Logger;
-            Tortador.Logging.LogFilesManager.LoggerError = ErrorLoggger;
+            Tortador.Logging.LogFilesManager.LoggerError = ErrorLogger;
 
             adxOlFormsCollectionItem1.Enabled = true;
             this.ActivateUiBasedOnOptions();
