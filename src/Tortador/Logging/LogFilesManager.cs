@@ -322,7 +322,7 @@ namespace Tortador.Logging
             {
                 // Disarms the timer while the work runs, so a slow run cannot overlap the next
                 // tick.
-                timer.Change(TimeSpan.FromMilliseconds(-1), TimeSpan.FromMilliseconds(-1));
+                timer.Change(Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
             }
 
             var methodName = MethodBase.GetCurrentMethod().Name;
@@ -362,7 +362,7 @@ namespace Tortador.Logging
                     lock (_lockObject)
                     {
                         if (timer != null)
-                            timer.Change(timerInterval, TimeSpan.FromMilliseconds(-1));
+                            timer.Change(timerInterval, Timeout.InfiniteTimeSpan);
                     }
                 }
             }

@@ -205,7 +205,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Controls
 				// previous text.
 				if (Enum.TryParse(errorStatusCode.ToString(CultureInfo.InvariantCulture), out NavigateErrorStatusCodes statusCode))
 				{
-					lblErrorMessage.Text = statusCode.ToString();;
+					lblErrorMessage.Text = statusCode.ToString();
 				}
 			}
 			catch
@@ -232,7 +232,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Controls
 
 			// Sends a 401 from the service to the directory sign-in form. The Contains check stops
 			// the form's own 401 from redirecting to itself again and again.
-			if (e.StatusCode == 401 && e.Url.StartsWith(this._urlBase) && e.Url.Contains("/auth/DirectoryForms/") == false)
+			if (e.StatusCode == (int)NavigateErrorStatusCodes.HTTP_STATUS_DENIED && e.Url.StartsWith(this._urlBase) && e.Url.Contains("/auth/DirectoryForms/") == false)
 			{
 				this.GoToUrl(this._urlBase + "/auth/DirectoryForms/");
 				return;
@@ -377,7 +377,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Controls
 			{
 				this.ShowErrorState(this._errorStatusCode);
 				
-				if (this._errorStatusCode == 500)
+				if (this._errorStatusCode == (int)NavigateErrorStatusCodes.HTTP_STATUS_SERVER_ERROR)
 				{
 					// For 500 the server's error page title is the only detail shown to the user.
 					this.lblErrorDescription.Text = this.webBrowser.DocumentTitle;
@@ -798,7 +798,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Controls
 			        Clipboard.Clear();
 			        
 			        if (this.webBrowser.Document != null)
-				        this.webBrowser.Document.ExecCommand("Copy", false, (object)false);
+				        this.webBrowser.Document.ExecCommand("Copy", false, false);
 			        
 			        e.Handled = true;
 			        e.SuppressKeyPress = true;
@@ -810,7 +810,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Controls
 			        Clipboard.Clear();
 			        
 			        if (this.webBrowser.Document != null)
-				        this.webBrowser.Document.ExecCommand("Cut", false, (object)false);
+				        this.webBrowser.Document.ExecCommand("Cut", false, false);
 			        
 			        e.Handled = true;
 			        e.SuppressKeyPress = true;
