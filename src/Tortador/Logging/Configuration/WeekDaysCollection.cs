@@ -18,8 +18,8 @@ namespace Tortador.Logging.Configuration
         protected override object GetElementKey(ConfigurationElement element)
         {
             // Elements of any other type get a null key.
-            if ((element) is WeekDayConfigElement)
-                return ((element) as WeekDayConfigElement).Day;
+            if (element is WeekDayConfigElement)
+                return ((WeekDayConfigElement)element).Day;
             else
                 return null;
         }

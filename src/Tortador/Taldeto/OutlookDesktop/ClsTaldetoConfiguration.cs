@@ -54,7 +54,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 					{
 						// A property missing on the item throws here; it is logged and skipped, so
 						// the other properties are still read.
-						localValue = ((MailItem)configurationItem).PropertyAccessor.GetProperty(fullName) as string;
+						localValue = configurationItem.PropertyAccessor.GetProperty(fullName) as string;
 					}
 					catch (System.Exception)
 					{
@@ -180,32 +180,27 @@ namespace Tortador.Taldeto.OutlookDesktop
 
 			private static List<string> GetAppointmentPropertyNames()
 			{
-				List<string> results = GetBasePropertyNames();
-				return results;
+				return GetBasePropertyNames();
 			}
 
 			private static List<string> GetTaskPropertyNames()
 			{
-				List<string> results = GetBasePropertyNames();
-				return results;
+				return GetBasePropertyNames();
 			}
 
 			private static List<string> GetOpportunityPropertyNames()
 			{
-				List<string> results = GetBasePropertyNames();
-				return results;
+				return GetBasePropertyNames();
 			}
 
 			private static List<string> GetContactPropertyNames()
 			{
-				List<string> results = GetBasePropertyNames();
-				return results;
+				return GetBasePropertyNames();
 			}
 
 			private static List<string> GetOrganizationPropertyNames()
 			{
-				List<string> results = GetBasePropertyNames();
-				return results;
+				return GetBasePropertyNames();
 			}
 		}
 

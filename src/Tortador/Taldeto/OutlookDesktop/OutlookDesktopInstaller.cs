@@ -80,8 +80,7 @@ namespace Tortador.Taldeto.OutlookDesktop
         /// </summary>
         private bool IsOutlookRunning()
         {
-            var p = Process.GetProcesses();
-            foreach (Process process in p)
+            foreach (Process process in Process.GetProcesses())
             {
                 // Case-insensitive match on the process name without extension, so "outlook" and
                 // "OUTLOOK" both count.

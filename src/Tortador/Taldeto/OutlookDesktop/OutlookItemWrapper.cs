@@ -14,28 +14,23 @@ namespace Tortador.Taldeto.OutlookDesktop
 			// is acted on once per match.
 			if(objectItem is MeetingItem)
 			{
-				MeetingItem meetingItem = (MeetingItem)objectItem;
-				meetingItem.Save();
+				((MeetingItem)objectItem).Save();
 			}
 			if (objectItem is AppointmentItem)
 			{
-				AppointmentItem appointmentItem = (AppointmentItem)objectItem;
-				appointmentItem.Save();
+				((AppointmentItem)objectItem).Save();
 			}
 			if (objectItem is MailItem)
 			{
-				MailItem mailItem = (MailItem)objectItem;
-				mailItem.Save();
+				((MailItem)objectItem).Save();
 			}
 			if (objectItem is ContactItem)
 			{
-				ContactItem contactItem = (ContactItem)objectItem;
-				contactItem.Save();
+				((ContactItem)objectItem).Save();
 			}
 			if(objectItem is TaskItem)
 			{
-				TaskItem taskItem = (TaskItem)objectItem;
-				taskItem.Save();
+				((TaskItem)objectItem).Save();
 			}
 
         }
@@ -43,29 +38,24 @@ namespace Tortador.Taldeto.OutlookDesktop
         {
 			if(objectItem is MeetingItem)
 			{
-				MeetingItem meetingItem = (MeetingItem)objectItem;
-				meetingItem.Send();
+				((MeetingItem)objectItem).Send();
 			}
 			if (objectItem is AppointmentItem)
 			{
-				AppointmentItem appointmentItem = (AppointmentItem)objectItem;
-				appointmentItem.Send();
+				((AppointmentItem)objectItem).Send();
 			}
 			if (objectItem is MailItem)
 			{
-				MailItem mailItem = (MailItem)objectItem;
-				mailItem.Send();
+				((MailItem)objectItem).Send();
 			}
 			// A ContactItem has no Send, so sending a contact only saves it.
 			if (objectItem is ContactItem)
 			{
-				ContactItem contactItem = (ContactItem)objectItem;
-				contactItem.Save();
+				((ContactItem)objectItem).Save();
 			}
 			if(objectItem is TaskItem)
 			{
-				TaskItem taskItem = (TaskItem)objectItem;
-				taskItem.Send();
+				((TaskItem)objectItem).Send();
 			}
         }
 

@@ -97,7 +97,6 @@ namespace Tortador.Taldeto.OutlookDesktop.Forms
 
         public void BrowserChangeUrl(String url, String postData = null, String header = null)
         {
-            byte[] postDataBytes = string.IsNullOrEmpty(postData) ? null : System.Text.Encoding.UTF8.GetBytes(postData);
             activeBrowser1.GoToUrl(url, postData, header);
         }
 

@@ -68,7 +68,7 @@ namespace Tortador.Taldeto.OutlookDesktop.Forms
             {
                 if (qs.Length > 0)
                 {
-                    qs += $"&";
+                    qs += "&";
                 }
                 qs += $"{pair.Key}=" + System.Web.HttpUtility.UrlEncode(pair.Value);
             }
