@@ -3,7 +3,7 @@ using System;
 namespace Tortador.Taldeto.OutlookDesktop
 {
     /// <summary>
-    /// Подготвя работата с регистъра.
+    /// Helpers for working with the registry.
     /// </summary>
     public class WinRegistry
     {
@@ -25,7 +25,6 @@ namespace Tortador.Taldeto.OutlookDesktop
 
         public WinRegistry()
         {
-            Microsoft.Win32.RegistryKey curr_user = Microsoft.Win32.Registry.CurrentUser;
         }
 
         /// <summary>
@@ -122,7 +121,7 @@ namespace Tortador.Taldeto.OutlookDesktop
             }
             catch (NullReferenceException)
             {
-                // Няма ключ
+                // No such key
                 TaldetoGlobal.logger.Error(string.Format("Rootkey={0} Key={1} fieldName={2} not found", rootKey, key, fieldName));
             }
             return ret;
