@@ -174,10 +174,7 @@ namespace Tortador.Library.Utility
 		{
 			// Every item of list1 is tested against all of list2, so duplicates in list1 are kept
 			// if absent from list2.
-			List<T> differenceList =
-				new List<T>(list1.FindAll(currentList1Item => !list2.Exists(currentList2Item => currentList2Item.CompareTo(currentList1Item) == 0)));
-
-			return differenceList;
+			return new List<T>(list1.FindAll(currentList1Item => !list2.Exists(currentList2Item => currentList2Item.CompareTo(currentList1Item) == 0)));
 		}
 
 		/// <summary>
@@ -210,10 +207,7 @@ namespace Tortador.Library.Utility
 		/// </returns>
 		public static List<T> Subtract<T>(List<T> list1, List<T> list2, Comparison<T> comparison)
 		{
-			List<T> differenceList =
-				new List<T>(list1.FindAll(currentList1Item => !list2.Exists(currentList2Item => comparison(currentList1Item, currentList2Item) == 0)));
-
-			return differenceList;
+			return new List<T>(list1.FindAll(currentList1Item => !list2.Exists(currentList2Item => comparison(currentList1Item, currentList2Item) == 0)));
 		}
 
 		/// <summary>
@@ -229,10 +223,7 @@ namespace Tortador.Library.Utility
 		/// </returns>
 		public static List<T> Intersect<T>(List<T> list1, List<T> list2, Comparison<T> comparison)
 		{
-			List<T> intersectionList =
-				new List<T>(list1.FindAll(currentList1Item => list2.Exists(currentList2Item => comparison(currentList1Item, currentList2Item) == 0)));
-
-			return intersectionList;
+			return new List<T>(list1.FindAll(currentList1Item => list2.Exists(currentList2Item => comparison(currentList1Item, currentList2Item) == 0)));
 		}
 
 		/// <summary>

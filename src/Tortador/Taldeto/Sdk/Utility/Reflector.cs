@@ -222,10 +222,7 @@ namespace Tortador.Taldeto.Sdk.Utility
                 // Any failure here surfaces as ReflectorException, including an ambiguous name,
                 // mismatched arguments, or an exception thrown by the invoked method.
                 if (method != null)
-                {
-                    var result = method.Invoke(methodActor, parms.ToArray());
-                    return result;
-                }
+                    return method.Invoke(methodActor, parms.ToArray());
 
                 // A method that cannot be found gives null, not an exception.
                 return null;
@@ -305,8 +302,7 @@ namespace Tortador.Taldeto.Sdk.Utility
             // a property through late binding.
             if (oMembers.Length == 0 && l_oType.Name == "__ComObject")
             {
-                var o1 = l_oType.InvokeMember(baseMemberName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.IgnoreCase | BindingFlags.GetProperty, null, instance, null);
-                return o1;
+                return l_oType.InvokeMember(baseMemberName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.IgnoreCase | BindingFlags.GetProperty, null, instance, null);
             }
 
             // An unknown member throws. Format and Format_Json catch this and treat the
@@ -889,8 +885,7 @@ namespace Tortador.Taldeto.Sdk.Utility
         public static object CallMethod(object instance, string methodName, params object[] parameters)
         {
             MethodInfo mi = instance.GetType().GetMethod(methodName);
-            object result = mi.Invoke(instance, parameters);
-            return result;
+            return mi.Invoke(instance, parameters);
         }
     }
 }
