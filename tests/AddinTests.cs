@@ -48,7 +48,7 @@ namespace WelvaTra.Tests
         }
     }
 
-    public class JobTests
+    public class AddinTests
     {
         const string Url = "http://localhost:5081/";
         const string ComposeAndTrack = "adxRibbonButton_6d12d173ffdb4d0ba3073005c226b7b8";
