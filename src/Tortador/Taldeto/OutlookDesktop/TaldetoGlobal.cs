@@ -1114,7 +1114,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 
 
         #region Taldeto Setting Handling
-        public static string SetupRegistry__ReadRegistry(string KeyName, string ValueName)
+        public static string ReadRegistry(string KeyName, string ValueName)
         {
             string registryEntry = null;
 
@@ -1428,7 +1428,7 @@ namespace Tortador.Taldeto.OutlookDesktop
                 #region Defining more fields in for HKLM Regedit
                 try
                 {
-                    string value = SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueBasicMode);
+                    string value = ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueBasicMode);
                     if (!string.IsNullOrEmpty(value))
                     {
                         UseBasicMode = (string.Equals(value, "true", StringComparison.CurrentCultureIgnoreCase))
@@ -1444,7 +1444,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 
                 try
                 {
-                    string urlBase = SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueOverrideUrl);
+                    string urlBase = ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueOverrideUrl);
                     TaldetoGlobal.LogMessage(string.Format("TaldetoGlobal.SetupFromRegistry() UrlBase = {0}", urlBase));
                     if (!string.IsNullOrEmpty(urlBase))
                     {
@@ -1460,7 +1460,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 
                 try
                 {
-                    string excludedDomain = SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueExcludedDomains);
+                    string excludedDomain = ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueExcludedDomains);
                     if (!string.IsNullOrEmpty(excludedDomain))
                     {
                         //Split by comma and semicolon
@@ -1482,7 +1482,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 
                 try
                 {
-                    string dominoDirectoryLookup = TaldetoGlobal.SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueLookupDominoDirectory);
+                    string dominoDirectoryLookup = TaldetoGlobal.ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueLookupDominoDirectory);
                     if (!string.IsNullOrEmpty(dominoDirectoryLookup))
                     {
                         TaldetoGlobal.LogMessage(string.Format("TaldetoGlobal.SetupFromRegistry() Lookup domain server = {0} ", dominoDirectoryLookup));
@@ -1498,7 +1498,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 
                 try
                 {
-                    string loggingLevel = TaldetoGlobal.SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueLoggingLevel);
+                    string loggingLevel = TaldetoGlobal.ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueLoggingLevel);
                     if (!string.IsNullOrEmpty(loggingLevel))
                     {
                         TaldetoGlobal.LogMessage(string.Format("TaldetoGlobal.SetupFromRegistry() Logging level = {0} ", loggingLevel));
@@ -1514,7 +1514,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 
                 try
                 {
-                    string useMessageId = TaldetoGlobal.SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueIncludeMessageId);
+                    string useMessageId = TaldetoGlobal.ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueIncludeMessageId);
                     if (!string.IsNullOrEmpty(useMessageId))
                     {
                         TaldetoGlobal.LogMessage(string.Format("TaldetoGlobal.SetupFromRegistry() Config add message Id = {0} ", useMessageId));
@@ -1530,7 +1530,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 
                 try
                 {
-                    string category = SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueCategory);
+                    string category = ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueCategory);
                     if (!string.IsNullOrEmpty(category))
                     {
                         TaldetoGlobal.LogMessage(string.Format("TaldetoGlobal.SetupFromRegistry() Category = {0} ", category));
@@ -1546,7 +1546,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 
                 try
                 {
-                    string categoryAppointment = SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueCategoryAppointment);
+                    string categoryAppointment = ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueCategoryAppointment);
                     if (!string.IsNullOrEmpty(categoryAppointment))
                     {
                         TaldetoGlobal.LogMessage(string.Format("TaldetoGlobal.SetupFromRegistry() Category appointment = {0} ", categoryAppointment));
@@ -1565,7 +1565,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 
                 try
                 {
-                    string categoryMail = SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueCategoryMail);
+                    string categoryMail = ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueCategoryMail);
                     if (!string.IsNullOrEmpty(categoryMail))
                     {
                         TaldetoGlobal.LogMessage(string.Format("TaldetoGlobal.SetupFromRegistry() Category mail = {0} ", categoryMail));
@@ -1583,7 +1583,7 @@ namespace Tortador.Taldeto.OutlookDesktop
                 }
                 try
                 {
-                    string categoryContact = SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueCategoryContact);
+                    string categoryContact = ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueCategoryContact);
                     if (!string.IsNullOrEmpty(categoryContact))
                     {
                         TaldetoGlobal.LogMessage(string.Format("TaldetoGlobal.SetupFromRegistry() Category contact = {0} ", categoryContact));
@@ -1602,7 +1602,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 
                 try
                 {
-                    string categoryTask = SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueCategoryTask);
+                    string categoryTask = ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueCategoryTask);
                     if (!string.IsNullOrEmpty(categoryTask))
                     {
                         TaldetoGlobal.LogMessage(string.Format("TaldetoGlobal.SetupFromRegistry() Category task = {0} ", categoryTask));
@@ -1622,7 +1622,7 @@ namespace Tortador.Taldeto.OutlookDesktop
                 try
                 {
                     string shouldAllowScriptErrors =
-                        SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueAllowScriptErrors);
+                        ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueAllowScriptErrors);
                     if (!string.IsNullOrEmpty(shouldAllowScriptErrors))
                     {
                         TaldetoGlobal.LogMessage(string.Format("TaldetoGlobal.SetupFromRegistry() ShouldAllowScriptErrors task = {0} ",
@@ -1639,7 +1639,7 @@ namespace Tortador.Taldeto.OutlookDesktop
                 #endregion
                 try
                 {
-                    string categoryAttachment = SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueCategoryIncludeAttachment);
+                    string categoryAttachment = ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueCategoryIncludeAttachment);
                     if (!string.IsNullOrEmpty(categoryAttachment))
                     {
                         _categoryIncludeAttachment = categoryAttachment;
@@ -1655,7 +1655,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 
                 try
                 {
-                    string categoryAttachment = SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueCategorySkipAttachment);
+                    string categoryAttachment = ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueCategorySkipAttachment);
                     if (!string.IsNullOrEmpty(categoryAttachment))
                     {
                         _categorySkipAttachment = categoryAttachment;
@@ -1671,7 +1671,7 @@ namespace Tortador.Taldeto.OutlookDesktop
 
                 try
                 {
-                    string folderSmartConvertPath = SetupRegistry__ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueFolderSmartConvertPath);
+                    string folderSmartConvertPath = ReadRegistry(_TortadorInstallRootRegKeyName, _TortadorInstallRootRegValueFolderSmartConvertPath);
                     if (!string.IsNullOrEmpty(folderSmartConvertPath))
                     {
                         SmartConvertFolderPath = folderSmartConvertPath;
