@@ -14,7 +14,7 @@ namespace Tortador.Taldeto.OutlookDesktop
     public class ClsTaldetoScriptAPI
     {
         FrmWelvaTra _parent;
-        ADXOlForm1 _aDXOlForm1;
+        ADXOlForm1 _sidePanel;
         WindowInstanceData _windowInstanceData;
 
         //to allow for external HTML, expose ourselves
@@ -30,9 +30,9 @@ namespace Tortador.Taldeto.OutlookDesktop
             this._windowInstanceData = windowInstanceData;
         }
 
-        public ClsTaldetoScriptAPI(ADXOlForm1 aDXOlForm1, WindowInstanceData windowInstanceData)
+        public ClsTaldetoScriptAPI(ADXOlForm1 sidePanel, WindowInstanceData windowInstanceData)
         {
-            this._aDXOlForm1 = aDXOlForm1;
+            this._sidePanel = sidePanel;
             this._windowInstanceData = windowInstanceData;
         }
 
@@ -53,9 +53,9 @@ namespace Tortador.Taldeto.OutlookDesktop
                 _parent.BrowserChangeTitle(title);
             }
 
-            if (_aDXOlForm1 != null)
+            if (_sidePanel != null)
             {
-                _aDXOlForm1.BrowserChangeTitle(title);
+                _sidePanel.BrowserChangeTitle(title);
             }
         }
 
@@ -65,7 +65,7 @@ namespace Tortador.Taldeto.OutlookDesktop
         {
             Form form = _parent ;
             if (_parent == null)
-                form = _aDXOlForm1;
+                form = _sidePanel;
             switch (formBorderStyle)
             {
                 case 0: form.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None; break;
@@ -94,11 +94,11 @@ namespace Tortador.Taldeto.OutlookDesktop
                 _parent.Refresh();
             }
 
-            if (_aDXOlForm1 != null)
+            if (_sidePanel != null)
             {
                 //no need for Post-Data since it is like a rediret
-                _aDXOlForm1.BrowserChangeUrl(modifiedUrl, null, null);
-                _aDXOlForm1.Refresh();
+                _sidePanel.BrowserChangeUrl(modifiedUrl, null, null);
+                _sidePanel.Refresh();
             }
         }
 
@@ -112,8 +112,8 @@ namespace Tortador.Taldeto.OutlookDesktop
             if (_parent != null && TaldetoGlobal.BrowserWindows.Contains(_parent))
                 TaldetoGlobal.BrowserWindows.Remove(_parent);
 
-            if (_aDXOlForm1 != null && TaldetoGlobal.BrowserWindows.Contains(_aDXOlForm1))
-                TaldetoGlobal.BrowserWindows.Remove(_aDXOlForm1);
+            if (_sidePanel != null && TaldetoGlobal.BrowserWindows.Contains(_sidePanel))
+                TaldetoGlobal.BrowserWindows.Remove(_sidePanel);
 
             if (_parent != null)
                 _parent.Close();
@@ -125,7 +125,7 @@ namespace Tortador.Taldeto.OutlookDesktop
         {
             Form win = _parent;
             if (_parent == null)
-                win = _aDXOlForm1;
+                win = _sidePanel;
 
             if (win == null)
                 return;
